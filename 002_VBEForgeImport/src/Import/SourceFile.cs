@@ -9,6 +9,7 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
+using VBEForge.Core.Logging;
 using VBEForge.Core.Vbe;
 
 namespace VBEForge.Import.Import;
@@ -90,7 +91,7 @@ public static class SourceFileParser
         ".bas" => VbeComponentType.StandardModule,
         ".cls" => VbeComponentType.ClassModule,
         ".frm" => VbeComponentType.UserForm,
-        _ => VbeComponentType.None,
+        _ => VbeComponentType.Unknown,
     };
 
     /// <summary>
@@ -101,7 +102,7 @@ public static class SourceFileParser
         // The extension comparison ignores case, so .BAS counts as a standard module; any other
         // extension returns null before the content is examined.
         var kind = GetKind(filePath);
-        if (kind == VbeComponentType.None) return null;
+        if (kind == VbeComponentType.Unknown) return null;
         // Null content is treated as empty, which gives the file-name fallback and leaves both
         // flags false.
         content ??= string.Empty;
@@ -171,7 +172,7 @@ public sealed class SourceFileScanner
         // Sorting by file name while ignoring case fixes the order, and with it which file wins a
         // duplicate name in the planner.
         var paths = System.IO.Directory.EnumerateFiles(directory)
-            .Where(path => SourceFileParser.GetKind(path) != VbeComponentType.None)
+            .Where(path => SourceFileParser.GetKind(path) != VbeComponentType.Unknown)
             .OrderBy(path => System.IO.Path.GetFileName(path), System.StringComparer.OrdinalIgnoreCase);
 
         foreach (var path in paths)

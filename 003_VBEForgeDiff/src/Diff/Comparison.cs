@@ -1,14 +1,6 @@
 namespace VBEForge.Diff.Diff
 {
-    /// <summary>行の並びの種類。</summary>
-    public enum DiffLineKind
-    {
-        Same,
-        Deleted,
-        Inserted
-    }
-
-    /// <summary>差分の 1 行。Same は両側にあり、Deleted は左側のみ、Inserted は右側のみ。</summary>
+    /// <summary>差分の 1 行。Unchanged は両側にあり、Deleted は左側のみ、Inserted は右側のみ。</summary>
     public sealed class DiffLine
     {
         public DiffLine(DiffLineKind kind, CodeLine? left, CodeLine? right)
@@ -23,7 +15,7 @@ namespace VBEForge.Diff.Diff
         public CodeLine? Right { get; }
 
         /// <summary>
-        /// Left is preferred, so a Same line shows the current project's text even when the two
+        /// Left is preferred, so an Unchanged line shows the current project's text even when the two
         /// sides differ only in case or trailing spaces.
         /// </summary>
         public string Text => (Left ?? Right)?.Text ?? string.Empty;

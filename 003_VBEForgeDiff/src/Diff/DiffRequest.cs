@@ -2,13 +2,6 @@ using System;
 
 namespace VBEForge.Diff.Diff
 {
-    /// <summary>比較相手の種類。</summary>
-    public enum DiffTargetKind
-    {
-        Folder,
-        Project
-    }
-
     /// <summary>
     /// 比較する条件。
     /// </summary>

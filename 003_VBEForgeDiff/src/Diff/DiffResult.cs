@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using VBEForge.Core.Logging;
 
 namespace VBEForge.Diff.Diff
 {

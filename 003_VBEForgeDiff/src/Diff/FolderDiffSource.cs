@@ -36,7 +36,7 @@ namespace VBEForge.Diff.Diff
         internal static SourceModule ToModule(SourceFile file)
         {
             // ドキュメントモジュールらしいファイルはドキュメントモジュールとして比較する。
-            VbeComponentType kind = file.LooksLikeDocumentModule ? VbeComponentType.DocumentModule : file.Kind;
+            VbeComponentType kind = file.LooksLikeDocumentModule ? VbeComponentType.Document : file.Kind;
             // The content is passed through DocumentCodeExtractor before comparison; the file's
             // own Kind is still used for modules that do not look like document modules.
             string content = DocumentCodeExtractor.Extract(file.Content);

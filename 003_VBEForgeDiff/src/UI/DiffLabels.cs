@@ -43,11 +43,11 @@ namespace VBEForge.Diff.UI
         {
             switch (kind)
             {
-                case VbeComponentType.StdModule:
+                case VbeComponentType.StandardModule:
                     return "標準モジュール";
                 case VbeComponentType.ClassModule:
                     return "クラス";
-                case VbeComponentType.MsForm:
+                case VbeComponentType.UserForm:
                     return "UserForm";
                 case VbeComponentType.Document:
                     return "ドキュメント";

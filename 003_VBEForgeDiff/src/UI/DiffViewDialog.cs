@@ -151,9 +151,9 @@ namespace VBEForge.Diff.UI
                 };
 
                 var copyButton = NewButton("コピー");
-                // Copy stays disabled when every line is Same, since there would be no change to
+                // Copy stays disabled when every line is Unchanged, since there would be no change to
                 // copy.
-                copyButton.Enabled = item.Lines.Any(line => line.Kind != DiffLineKind.Same);
+                copyButton.Enabled = item.Lines.Any(line => line.Kind != DiffLineKind.Unchanged);
                 copyButton.Click += delegate { CopyToClipboard(); };
 
                 var toolbar = new FlowLayoutPanel
@@ -318,8 +318,8 @@ namespace VBEForge.Diff.UI
                 var rows = new List<ListViewItem>();
                 foreach (DiffLine line in _item.Lines)
                 {
-                    bool isChange = line.Kind != DiffLineKind.Same;
-                    // Deleted and Same lines have a left number and can be jumped to. Inserted
+                    bool isChange = line.Kind != DiffLineKind.Unchanged;
+                    // Deleted and Unchanged lines have a left number and can be jumped to. Inserted
                     // lines have none.
                     var item = new ListViewItem(Number(line.Left)) { Tag = new RowTag(line.Left?.Number, isChange) };
                     item.SubItems.Add(Number(line.Right));

@@ -83,7 +83,7 @@ namespace VBEForge.Export.Commands
         {
             switch (mode)
             {
-                case OverwriteMode.Overwrite:
+                case OverwriteMode.AlwaysOverwrite:
                     return new FixedOverwriteDecider(OverwriteChoice.Overwrite);
                 case OverwriteMode.Skip:
                     return new FixedOverwriteDecider(OverwriteChoice.Skip);

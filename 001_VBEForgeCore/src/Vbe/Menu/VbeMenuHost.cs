@@ -29,7 +29,7 @@ namespace VBEForge.Core.Vbe.Menu
             "アドイン", "Add-Ins", "AddIns", "Add-ins", "加载项", "增益集"
         };
 
-        private readonly object _vbe;
+        private readonly dynamic _vbe;
         private readonly string _tag;
         private readonly ILogger _logger;
         private bool _disposed;
