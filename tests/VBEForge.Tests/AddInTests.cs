@@ -1,0 +1,29 @@
+using System;
+using VBEForge.Core.Vbe.Interop;
+using VBEForge.Export.AddIn;
+using VbeStandIn;
+using Xunit;
+
+namespace VBEForge.Tests
+{
+    public class AddInTests
+    {
+        [Fact]
+        public void ConnectionPutsOneItemInTheAddInsMenuAndDisconnectionRemovesIt()
+        {
+            var vbe = new VBE();
+            Array custom = new object[0];
+            new ExportAddIn().OnConnection(vbe, ExtConnectMode.Startup, null, ref custom);
+            var second = new ExportAddIn();
+            second.OnConnection(vbe, ExtConnectMode.AfterStartup, null, ref custom);
+
+            CommandBarControls addIns = vbe.CommandBars.Item(1).Controls.Item(1).Controls;
+            Assert.Equal(1, addIns.Count);
+            Assert.Equal("VBE Forge Export", addIns.Item(1).Caption);
+            Assert.Equal("VBEForge.Export.MenuItem", addIns.Item(1).Tag);
+
+            second.OnDisconnection(ExtDisconnectMode.UserClosed, ref custom);
+            Assert.Equal(0, addIns.Count);
+        }
+    }
+}
