@@ -1,5 +1,6 @@
 using System;
 using VBEForge.Core.Vbe.Interop;
+using VBEForge.Core.Vbe.Menu;
 using VBEForge.Export.AddIn;
 using VbeStandIn;
 using Xunit;
@@ -23,6 +24,24 @@ namespace VBEForge.Tests
             Assert.Equal("VBEForge.Export.MenuItem", addIns.Item(1).Tag);
 
             second.OnDisconnection(ExtDisconnectMode.UserClosed, ref custom);
+            Assert.Equal(0, addIns.Count);
+        }
+
+        [Fact]
+        public void OneHostKeepsEveryItemItAddsAndEachClickRunsItsOwnHandler()
+        {
+            var vbe = new VBE();
+            CommandBarControls addIns = vbe.CommandBars.Item(1).Controls.Item(1).Controls;
+            string clicked = "";
+            using (var host = new VbeMenuHost(vbe, "VBEForge.Test.MenuItem", null))
+            {
+                host.AddMenuItem("One", null, () => clicked += "1");
+                host.AddMenuItem("Two", null, () => clicked += "2");
+                Assert.Equal(2, addIns.Count);
+                addIns.Item(2).Execute();
+                addIns.Item(1).Execute();
+            }
+            Assert.Equal("21", clicked);
             Assert.Equal(0, addIns.Count);
         }
     }

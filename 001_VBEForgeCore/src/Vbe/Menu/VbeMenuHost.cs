@@ -73,9 +73,12 @@ namespace VBEForge.Core.Vbe.Menu
                 throw new ArgumentNullException(nameof(onClick));
             }
 
-            // This runs on every call, so every control already carrying this tag is deleted
-            // before the new one is added.
-            RemoveStaleControls();
+            // Only the first call cleans up, so a control left with this tag by an earlier load is
+            // deleted and the items this host added itself stay.
+            if (_controls.Count == 0)
+            {
+                RemoveStaleControls(_tag);
+            }
 
             dynamic commandBars = null;
             dynamic menuBar = null;
@@ -177,13 +180,15 @@ namespace VBEForge.Core.Vbe.Menu
             }
 
             _controls.Clear();
+            // 「アドイン」メニューが無いときに作成した独自メニューも削除する。
+            RemoveStaleControls(_tag + ".Menu");
             _logger.Info("メニュー項目を削除しました。");
         }
 
         /// <summary>
-        /// 残存する同じタグの項目があれば削除します（アドイン再ロード時の重複対策）。
+        /// 残存する指定タグの項目があれば削除します（アドイン再ロード時の重複対策）。
         /// </summary>
-        private void RemoveStaleControls()
+        private void RemoveStaleControls(string tag)
         {
             dynamic commandBars = null;
             dynamic stale = null;
@@ -192,8 +197,8 @@ namespace VBEForge.Core.Vbe.Menu
             {
                 commandBars = _vbe.CommandBars;
 
-                // FindControls(Type:=Missing, Id:=Missing, Tag:=_tag, Visible:=Missing)
-                stale = commandBars.FindControls(Type.Missing, Type.Missing, _tag, Type.Missing);
+                // FindControls(Type:=Missing, Id:=Missing, Tag:=tag, Visible:=Missing)
+                stale = commandBars.FindControls(Type.Missing, Type.Missing, tag, Type.Missing);
 
                 // FindControls can return nothing when no control has the tag, and then there is
                 // nothing to clean.
@@ -255,9 +260,10 @@ namespace VBEForge.Core.Vbe.Menu
 
                 int count = (int)controls.Count;
 
-                // 種別・ID・表示名の順に突き合わせる。
+                // 種別・ID・表示名、作成済みの独自メニューのタグの順に突き合わせる。
                 dynamic found = FindPopup((object)controls, count, c => (int)c.Id == AddInsMenuId) ??
-                                FindPopup((object)controls, count, c => IsAddInsCaption((string)c.Caption));
+                                FindPopup((object)controls, count, c => IsAddInsCaption((string)c.Caption)) ??
+                                FindPopup((object)controls, count, c => (string)c.Tag == _tag + ".Menu");
 
                 if (found != null)
                 {
