@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Runtime.InteropServices;
 using VBEForge.Core.Settings;
 using VBEForge.Core.Sources;
 using VBEForge.Core.Vbe;
@@ -82,6 +83,42 @@ namespace VBEForge.Tests
                 Assert.StartsWith("VBAプロジェクト「Book1」はパスワードで保護されています。", Assert.Throws<VbeAccessException>(command).Message);
             }
             Assert.Throws<VbeAccessException>(() => provider.GetActiveProject().GetComponents());
+        }
+
+        /// <summary>The VBE, its active project and that project's components at once; reading the second component fails the first time.</summary>
+        public sealed class FlakyVbe
+        {
+            private readonly VBComponents _components;
+            private bool _failed;
+
+            public FlakyVbe(VBComponents components) => _components = components;
+
+            public FlakyVbe ActiveVBProject => this;
+
+            public FlakyVbe VBComponents => this;
+
+            public int Count => _components.Count;
+
+            public VBComponent Item(int index)
+            {
+                if (index == 2 && !_failed)
+                {
+                    _failed = true;
+                    throw new COMException("busy");
+                }
+                return _components.Item(index);
+            }
+        }
+
+        [Fact]
+        public void AFailedComponentReadLeavesNoPartListBehind()
+        {
+            var vbe = new FlakyVbe(Fixture.Open(Fixture.Book1()).ActiveVBProject.VBComponents);
+            using (IVbeProject project = new VbeProjectProvider(vbe).GetActiveProject())
+            {
+                Assert.Throws<VbeAccessException>(() => project.GetComponents());
+                Assert.Equal(4, project.GetComponents().Count);
+            }
         }
 
         [Fact]

@@ -20,8 +20,7 @@ namespace VBEForge.Core.Vbe
         {
             _component = component;
             Name = ReadName(component);
-            // Name, ComponentType and LineCount are read once here and never refreshed, so
-            // LineCount goes stale after ReplaceCode and Name after Rename.
+            // Name and LineCount are read here and refreshed by Rename and ReplaceCode.
             ComponentType = ReadComponentType(component);
             LineCount = ReadLineCount(component);
         }
@@ -30,9 +29,9 @@ namespace VBEForge.Core.Vbe
         // プロパティ
         // ================================================================
 
-        public string Name { get; }
+        public string Name { get; private set; }
         public VbeComponentType ComponentType { get; }
-        public int LineCount { get; }
+        public int LineCount { get; private set; }
 
         // ================================================================
         // 操作
@@ -84,6 +83,8 @@ namespace VBEForge.Core.Vbe
                 // code.
                 if (!string.IsNullOrEmpty(code))
                     module.AddFromString(code);
+
+                LineCount = (int)module.CountOfLines;
             }
             finally
             {
@@ -131,6 +132,7 @@ namespace VBEForge.Core.Vbe
         {
             var com = _component ?? throw new ObjectDisposedException(nameof(VbeComponent));
             com.Name = newName;
+            Name = newName;
         }
 
         public void Dispose()

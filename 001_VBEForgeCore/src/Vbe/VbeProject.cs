@@ -56,6 +56,13 @@ namespace VBEForge.Core.Vbe
             }
             catch (COMException ex)
             {
+                // A partly filled list is not kept, so the next call reads every component again.
+                foreach (IVbeComponent component in _components)
+                {
+                    component.Dispose();
+                }
+
+                _components.Clear();
                 throw VbeAccessException.TrustAccessDenied(ex);
             }
             finally
