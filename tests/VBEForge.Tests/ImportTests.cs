@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Windows.Forms;
 using VBEForge.Core.Vbe;
 using VBEForge.Import.Import;
 using VBEForge.Import.UI;
@@ -86,6 +87,21 @@ namespace VBEForge.Tests
                     project.GetComponents(), new ImportOptions("src", includeDocumentModules: false));
                 Assert.Equal("ドキュメントモジュールの取り込みが無効です", plan.Items.Single().Reason);
             }
+        }
+
+        [Fact]
+        public void TheDefaultActionOfThePlanDialogRunsTheImport()
+        {
+            var plan = new ImportPlan(new[] { new ImportPlanItem(Parse("New1.bas", Fixture.Bas("New1", "")), ImportAction.Add) });
+            var timer = new Timer { Interval = 200 };
+            // Enter pressed anywhere but on a button clicks the form's AcceptButton.
+            timer.Tick += delegate
+            {
+                timer.Stop();
+                Application.OpenForms[Application.OpenForms.Count - 1].AcceptButton.PerformClick();
+            };
+            timer.Start();
+            Assert.Equal(1, ImportPlanDialog.Confirm("Book", new ImportOptions("src"), plan)?.AddCount);
         }
 
         [Fact]

@@ -217,7 +217,7 @@ public static class ImportPlanDialog
             outer.Controls.Add(commandRow);
 
             Controls.Add(outer);
-            AcceptButton = cancel;
+            AcceptButton = _run;
             CancelButton = cancel;
             // Called explicitly because no ItemChecked event ran during the initial fill. This
             // sets the first summary and the initial enabled state of the run button.
