@@ -89,7 +89,10 @@ namespace VBEForge.Diff.UI
                 root.Controls.Add(NewLabel("現在: " + result.LeftName, 2));
                 root.Controls.Add(NewLabel("比較相手: " + result.RightName, 10));
                 Label summary = NewLabel(DiffListDialog.Summary(result), 8);
-                summary.Font = new Font(Font, FontStyle.Bold);
+                Font bold = new Font(Font, FontStyle.Bold);
+                summary.Font = bold;
+                // The bold font is created here, so it is disposed with the label.
+                summary.Disposed += delegate { bold.Dispose(); };
                 root.Controls.Add(summary);
 
                 _differencesOnlyBox = new CheckBox
