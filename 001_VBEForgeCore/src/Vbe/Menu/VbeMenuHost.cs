@@ -34,6 +34,9 @@ namespace VBEForge.Core.Vbe.Menu
         private readonly ILogger _logger;
         private bool _disposed;
 
+        // 独自メニューのタグ。作成・検索・削除のすべてがこの値を使います。
+        private string FallbackMenuTag => _tag + ".Menu";
+
         /// <summary>
         /// Each entry is owned here and released in Dispose; AddMenuItem adds a control only after
         /// it was created and tagged.
@@ -181,7 +184,7 @@ namespace VBEForge.Core.Vbe.Menu
 
             _controls.Clear();
             // 「アドイン」メニューが無いときに作成した独自メニューも削除する。
-            RemoveStaleControls(_tag + ".Menu");
+            RemoveStaleControls(FallbackMenuTag);
             _logger.Info("メニュー項目を削除しました。");
         }
 
@@ -263,7 +266,7 @@ namespace VBEForge.Core.Vbe.Menu
                 // 種別・ID・表示名、作成済みの独自メニューのタグの順に突き合わせる。
                 dynamic found = FindPopup((object)controls, count, c => (int)c.Id == AddInsMenuId) ??
                                 FindPopup((object)controls, count, c => IsAddInsCaption((string)c.Caption)) ??
-                                FindPopup((object)controls, count, c => (string)c.Tag == _tag + ".Menu");
+                                FindPopup((object)controls, count, c => (string)c.Tag == FallbackMenuTag);
 
                 if (found != null)
                 {
@@ -277,7 +280,7 @@ namespace VBEForge.Core.Vbe.Menu
                 popup.Caption = FallbackMenuCaption;
                 // The suffix gives the popup a different tag from the items, so a tag search for
                 // the items does not match it.
-                popup.Tag = _tag + ".Menu";
+                popup.Tag = FallbackMenuTag;
 
                 return popup;
             }
