@@ -1,58 +1,47 @@
 /*
- * Holds the user's import options and a plan row that pairs a source file with the action chosen
- * for it.
+ * Holds the planned action for each scanned file and counts those actions. WithSelection returns a
+ * new plan and leaves this one unchanged. Candidates the user did not choose stay in the new plan
+ * as skips with a fixed reason, so they still appear in the results.
  */
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
 namespace VBEForge.Import.Import;
 
-/// <summary>
-/// 取り込みオプション。
-/// </summary>
-public sealed class ImportOptions
+public sealed class ImportPlan
 {
-    /// <summary>
-    /// Rejects null, empty or whitespace-only paths with ArgumentException. Document modules are
-    /// included unless the caller passes false.
-    /// </summary>
-    public ImportOptions(string sourceDirectory, bool includeDocumentModules = true)
-    {
-        if (string.IsNullOrWhiteSpace(sourceDirectory))
-        {
-            throw new System.ArgumentException("取り込み元フォルダが指定されていません。", nameof(sourceDirectory));
-        }
+    public const string NotSelectedReason = "取り込み対象から外しました";
 
-        SourceDirectory = sourceDirectory;
-        IncludeDocumentModules = includeDocumentModules;
+    public ImportPlan(IReadOnlyList<ImportPlanItem> items)
+    {
+        Items = items;
     }
 
-    public string SourceDirectory { get; }
+    public IReadOnlyList<ImportPlanItem> Items { get; }
 
-    /// <summary>
-    /// ドキュメントモジュールのコードも取り込むか。
-    /// </summary>
-    public bool IncludeDocumentModules { get; }
-}
+    public int AddCount => Count(ImportAction.Add);
 
-/// <summary>
-/// 取り込み計画の1行（ファイルと処理）。
-/// </summary>
-public sealed class ImportPlanItem
-{
-    /// <summary>
-    /// Reason may be null; the plan list then shows an empty cell.
-    /// </summary>
-    public ImportPlanItem(SourceFile file, ImportAction action, string? reason = null)
+    public int ReplaceCount => Count(ImportAction.Replace);
+
+    public int UpdateDocumentCount => Count(ImportAction.UpdateDocument);
+
+    public int SkipCount => Count(ImportAction.Skip);
+
+    public bool HasWork => Items.Any(item => item.Action != ImportAction.Skip);
+
+    /// <summary>取り込み対象の候補から、指定したものだけを残した新しい計画を作ります。</summary>
+    public ImportPlan WithSelection(IEnumerable<ImportPlanItem> selected)
     {
-        File = file;
-        Action = action;
-        Reason = reason;
+        if (selected is null) throw new ArgumentNullException(nameof(selected));
+        var chosen = new HashSet<ImportPlanItem>(selected);
+        // Items keep their original order. An item that was already skipped is passed through as
+        // is, so its own reason is kept rather than replaced by NotSelectedReason.
+        var items = Items.Select(item => item.Action == ImportAction.Skip || chosen.Contains(item)
+            ? item
+            : new ImportPlanItem(item.File, ImportAction.Skip, NotSelectedReason)).ToList();
+        return new ImportPlan(items);
     }
 
-    public SourceFile File { get; }
-
-    public ImportAction Action { get; }
-
-    /// <summary>
-    /// 「スキップ」とした理由など、画面07の備考欄に表示する説明。
-    /// </summary>
-    public string? Reason { get; }
+    private int Count(ImportAction action) => Items.Count(item => item.Action == action);
 }
