@@ -15,7 +15,7 @@ namespace VBEForge.Import.Import;
 /// ドキュメントモジュールのファイルから、既存モジュールへ流し込むコードを取り出す。
 /// </summary>
 /// <remarks>
-/// 詳細設計書の <c>DocumentCodeExtractor</c> の仕様:
+/// 仕様:
 ///   入力ファイルの内容:
 ///     VERSION 1.0 CLASS / BEGIN / END / Attribute行 / 実際のコード
 ///   取り出す内容: VERSION〜ENDの見出し部分とAttribute行を除いた、実際のコード部分

@@ -52,7 +52,7 @@ public sealed class ImportPlanItem
     public ImportAction Action { get; }
 
     /// <summary>
-    /// 「スキップ」とした理由など、画面07の備考欄に表示する説明。
+    /// 「スキップ」とした理由など、計画の確認画面の備考欄に表示する説明。
     /// </summary>
     public string? Reason { get; }
 }

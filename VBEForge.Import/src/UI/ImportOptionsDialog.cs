@@ -16,7 +16,7 @@ using VBEForge.Import.Import;
 namespace VBEForge.Import.UI;
 
 /// <summary>
-/// 取り込みオプション画面（詳細設計書の取り込みオプション画面に対応する）。
+/// 取り込みオプション画面。
 /// </summary>
 public sealed class ImportOptionsDialog : IDisposable
 {

@@ -17,7 +17,7 @@ using VBEForge.Import.Import;
 namespace VBEForge.Import.UI;
 
 /// <summary>
-/// インポート計画の確認画面（詳細設計書の画面07に対応する）。
+/// インポート計画の確認画面。
 /// 実際のVBE操作は、呼び出し側のVBAの処理へ戻ってから行う。
 /// </summary>
 public static class ImportPlanDialog

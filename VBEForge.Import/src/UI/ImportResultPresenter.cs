@@ -12,7 +12,7 @@ using VBEForge.Import.Import;
 namespace VBEForge.Import.UI;
 
 /// <summary>
-/// インポート結果の表示（詳細設計書の画面08に対応する）。
+/// インポート結果の表示。
 /// </summary>
 public static class ImportResultPresenter
 {
@@ -93,7 +93,7 @@ public static class ImportResultPresenter
             sb.AppendLine(logDirectory);
         }
 
-        // 取り込んだが注意が必要なものを知らせる（詳細設計書の画面08）。
+        // 取り込んだが注意が必要なものを知らせる。
         foreach (ImportItemResult caution in result.Items.Where(i => i.Succeeded && i.Message != null))
         {
             // Each successful item that still carries a Message gets its own note, placed after
