@@ -135,7 +135,7 @@ namespace VBEForge.Core.Sources
             // The product text is looked for only within the first rule through the closing rule,
             // inclusive.
             bool isExportBanner = lines.Skip(first).Take(closing - first + 1)
-                .Any(line => line.IndexOf("VBE Forge Export", StringComparison.Ordinal) >= 0);
+                .Any(line => line.IndexOf(SourceFileParser.ExportBannerProductLine, StringComparison.Ordinal) >= 0);
             if (!isExportBanner)
             {
                 return;

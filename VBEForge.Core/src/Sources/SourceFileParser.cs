@@ -12,8 +12,8 @@ namespace VBEForge.Core.Sources
     public static class SourceFileParser
     {
         /// <summary>
-        /// This text must match the product line that DocumentCodeExtractor matches literally, or
-        /// the two would disagree about which files carry a banner.
+        /// DocumentCodeExtractor looks for the same text, so the two agree about which files carry a
+        /// banner.
         /// </summary>
         internal const string ExportBannerProductLine = "VBE Forge Export";
 

@@ -60,12 +60,12 @@ namespace VBEForge.Diff.Commands
 
             // Any stored view mode other than "Unified", including one that is missing, opens side
             // by side.
-            var initial = new DiffViewState(settings.Diff.ShowDifferencesOnly, settings.Diff.ViewMode != "Unified");
+            var initial = new DiffViewState(settings.Diff.ShowDifferencesOnly, settings.Diff.ViewMode != DiffSettings.ViewModeUnified);
             // The dialog writes the user's final view state back into initial, which is then
             // stored below.
             DiffJump jump = DiffListDialog.Show(result, initial, _logger);
             settings.Diff.ShowDifferencesOnly = initial.ShowDifferencesOnly;
-            settings.Diff.ViewMode = initial.SideBySide ? "SideBySide" : "Unified";
+            settings.Diff.ViewMode = initial.SideBySide ? DiffSettings.ViewModeSideBySide : DiffSettings.ViewModeUnified;
             _settingsStore.Save(settings);
 
             // The jump runs after the settings are saved and through the runner that loaded the
@@ -92,12 +92,12 @@ namespace VBEForge.Diff.Commands
         {
             if (request.TargetKind == DiffTargetKind.Folder)
             {
-                settings.LastTargetKind = "Folder";
+                settings.LastTargetKind = DiffSettings.TargetKindFolder;
                 settings.LastTargetDirectory = request.TargetPath;
             }
             else
             {
-                settings.LastTargetKind = "Project";
+                settings.LastTargetKind = DiffSettings.TargetKindProject;
                 settings.LastTargetProjectPath = request.TargetPath;
             }
             settings.IgnoreTrailingWhitespace = request.Options.IgnoreTrailingWhitespace;

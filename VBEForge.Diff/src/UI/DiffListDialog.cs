@@ -70,7 +70,7 @@ namespace VBEForge.Diff.UI
                 _result = result;
                 _state = state;
                 _logger = logger;
-                Text = "VBE Forge Diff";
+                Text = DiffProductInfo.ProductName;
                 FormBorderStyle = FormBorderStyle.FixedDialog;
                 StartPosition = FormStartPosition.CenterScreen;
                 MinimizeBox = false;
@@ -276,12 +276,12 @@ namespace VBEForge.Diff.UI
                     catch (IOException error)
                     {
                         _logger.Error("差分を保存できませんでした: " + dialog.FileName, error);
-                        UserDialogs.ShowWarning("VBE Forge Diff", "ファイルを保存できませんでした。\r\n\r\n保存先のフォルダと、ファイルが開かれていないかを確認してください。");
+                        UserDialogs.ShowWarning(DiffProductInfo.ProductName, "ファイルを保存できませんでした。\r\n\r\n保存先のフォルダと、ファイルが開かれていないかを確認してください。");
                     }
                     catch (UnauthorizedAccessException error)
                     {
                         _logger.Error("差分を保存できませんでした: " + dialog.FileName, error);
-                        UserDialogs.ShowWarning("VBE Forge Diff", "ファイルを保存できませんでした。\r\n\r\n保存先のフォルダと、ファイルが開かれていないかを確認してください。");
+                        UserDialogs.ShowWarning(DiffProductInfo.ProductName, "ファイルを保存できませんでした。\r\n\r\n保存先のフォルダと、ファイルが開かれていないかを確認してください。");
                     }
                 }
             }

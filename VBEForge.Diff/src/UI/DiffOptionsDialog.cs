@@ -37,7 +37,7 @@ namespace VBEForge.Diff.UI
 
             internal OptionsForm(string projectName, string initialDirectory, IReadOnlyList<ProjectTarget> targets, VBEForge.Core.Settings.DiffSettings settings)
             {
-                Text = "VBE Forge Diff";
+                Text = DiffProductInfo.ProductName;
                 FormBorderStyle = FormBorderStyle.FixedDialog;
                 StartPosition = FormStartPosition.CenterScreen;
                 MinimizeBox = false;
@@ -147,7 +147,7 @@ namespace VBEForge.Diff.UI
                 }
                 // The project option is restored only when the last kind was Project and that
                 // project is still listed; otherwise folder is chosen.
-                bool chooseProject = settings.LastTargetKind == "Project" && preferred != null;
+                bool chooseProject = settings.LastTargetKind == VBEForge.Core.Settings.DiffSettings.TargetKindProject && preferred != null;
                 _projectOption.Checked = chooseProject;
                 _folderOption.Checked = !chooseProject;
             }
@@ -184,7 +184,7 @@ namespace VBEForge.Diff.UI
 
             private void ShowAbout()
             {
-                AboutDialog.Show("VBE Forge Diff", "VBAプロジェクトのソースを、フォルダや別のプロジェクトと比較します。", typeof(DiffOptionsDialog).Assembly);
+                AboutDialog.Show(DiffProductInfo.ProductName, DiffProductInfo.Description, typeof(DiffOptionsDialog).Assembly);
             }
 
             // 比較できない条件のときはダイアログを閉じず、続けて編集できる。
@@ -197,12 +197,12 @@ namespace VBEForge.Diff.UI
                 {
                     if (string.IsNullOrEmpty(SelectedDirectory))
                     {
-                        UserDialogs.ShowWarning("VBE Forge Diff", "比較するフォルダを指定してください。");
+                        UserDialogs.ShowWarning(DiffProductInfo.ProductName, "比較するフォルダを指定してください。");
                         return;
                     }
                     if (!Directory.Exists(SelectedDirectory))
                     {
-                        UserDialogs.ShowWarning("VBE Forge Diff", "指定したフォルダが見つかりません。");
+                        UserDialogs.ShowWarning(DiffProductInfo.ProductName, "指定したフォルダが見つかりません。");
                         return;
                     }
                     Request = DiffRequest.ForFolder(SelectedDirectory, options);
@@ -212,7 +212,7 @@ namespace VBEForge.Diff.UI
                     ProjectTarget target = _projectBox.SelectedItem as ProjectTarget;
                     if (target == null)
                     {
-                        UserDialogs.ShowWarning("VBE Forge Diff", "比較するプロジェクトを選んでください。");
+                        UserDialogs.ShowWarning(DiffProductInfo.ProductName, "比較するプロジェクトを選んでください。");
                         return;
                     }
                     // The request keeps only the target's file path, not the ProjectTarget object.

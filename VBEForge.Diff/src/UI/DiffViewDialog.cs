@@ -89,7 +89,7 @@ namespace VBEForge.Diff.UI
                 _logger = logger;
                 _codeFont = DiffLabels.CreateCodeFont(10f);
 
-                Text = "VBE Forge Diff - " + item.Name;
+                Text = DiffProductInfo.ProductName + " - " + item.Name;
                 FormBorderStyle = FormBorderStyle.Sizable;
                 StartPosition = FormStartPosition.CenterScreen;
                 MinimizeBox = false;
@@ -431,7 +431,7 @@ namespace VBEForge.Diff.UI
                 catch (ExternalException exception)
                 {
                     _logger.Error("クリップボードへコピーできませんでした。", exception);
-                    UserDialogs.ShowWarning("VBE Forge Diff", "クリップボードにコピーできませんでした。\r\n\r\nしばらくしてから、もう一度お試しください。");
+                    UserDialogs.ShowWarning(DiffProductInfo.ProductName, "クリップボードにコピーできませんでした。\r\n\r\nしばらくしてから、もう一度お試しください。");
                 }
             }
 

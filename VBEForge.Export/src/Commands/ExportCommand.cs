@@ -11,8 +11,6 @@ namespace VBEForge.Export.Commands
     // Export機能のエントリポイント。オプションダイアログを表示し、プロジェクトを書き出す。
     public sealed class ExportCommand
     {
-        private const string Caption = "VBE Forge Export";
-
         private readonly IVbeProjectProvider _projectProvider;
         private readonly ISettingsStore _settingsStore;
         private readonly ILogger _logger;

@@ -52,7 +52,7 @@ namespace VBEForge.Export.UI
 
             internal OptionsForm(string projectName, string initialDirectory, bool initialSkipEmpty)
             {
-                Text = "VBE Forge Export";
+                Text = ExportProductInfo.ProductName;
                 FormBorderStyle = FormBorderStyle.FixedDialog;
                 StartPosition = FormStartPosition.CenterScreen;
                 MinimizeBox = false;
@@ -231,7 +231,7 @@ namespace VBEForge.Export.UI
 
             private void ShowAbout()
             {
-                AboutDialog.Show("VBE Forge Export", "VBAプロジェクト内のオブジェクトを一括エクスポートします。", typeof(ExportOptionsDialog).Assembly);
+                AboutDialog.Show(ExportProductInfo.ProductName, ExportProductInfo.Description, typeof(ExportOptionsDialog).Assembly);
             }
 
             private void TryAccept()
@@ -240,7 +240,7 @@ namespace VBEForge.Export.UI
                 // open.
                 if (string.IsNullOrEmpty(OutputDirectory))
                 {
-                    UserDialogs.ShowWarning("VBE Forge Export", "出力先フォルダを指定してください。");
+                    UserDialogs.ShowWarning(ExportProductInfo.ProductName, "出力先フォルダを指定してください。");
                     return;
                 }
                 DialogResult = DialogResult.OK;

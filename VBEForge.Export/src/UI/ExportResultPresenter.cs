@@ -11,7 +11,7 @@ namespace VBEForge.Export.UI
     /// </summary>
     public static class ExportResultPresenter
     {
-        private const string Caption = "VBE Forge Export";
+        private const string Caption = ExportProductInfo.ProductName;
 
         /// <summary>
         /// Cancellation is checked before failures, so a cancelled run never shows the failure

@@ -33,7 +33,7 @@ namespace VBEForge.Export.UI
                 // Cancel is the default so that closing the window counts as a cancel.
                 Choice = OverwriteChoice.Cancel;
 
-                Text = "VBE Forge Export";
+                Text = ExportProductInfo.ProductName;
                 FormBorderStyle = FormBorderStyle.FixedDialog;
                 StartPosition = FormStartPosition.CenterScreen;
                 MinimizeBox = false;

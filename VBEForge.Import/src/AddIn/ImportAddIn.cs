@@ -27,8 +27,8 @@ public sealed class ImportAddIn : VbeAddInBase
     /// </summary>
     public const string ClassId = "5EF6B885-6732-41A5-8D08-2A2085A21A44";
     public const string ProgIdValue = "VBEForge.Import.ImportAddIn";
-    public const string FriendlyName = "VBE Forge Import";
-    public const string DescriptionText = "フォルダ内のVBAソースファイルをVBAプロジェクトへ一括インポートします。";
+    public const string FriendlyName = ImportProductInfo.ProductName;
+    public const string DescriptionText = ImportProductInfo.Description;
 
     protected override string ProductName => FriendlyName;
     protected override string MenuCaption => FriendlyName;

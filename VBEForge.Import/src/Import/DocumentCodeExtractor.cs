@@ -102,7 +102,7 @@ public static class DocumentCodeExtractor
 
         // VBE Forgeの書き出し先頭にあるブロックだけを対象とする。
         bool isExportBanner = lines.Skip(first).Take(closing - first + 1)
-            .Any(line => line.IndexOf("VBE Forge Export", StringComparison.Ordinal) >= 0);
+            .Any(line => line.IndexOf(SourceFileParser.ExportBannerProductLine, StringComparison.Ordinal) >= 0);
         // The block is removed only if some line between and including the two rules contains VBE
         // Forge Export, matched case-sensitively. Other comment blocks framed by rules are kept.
         if (isExportBanner)

@@ -57,7 +57,7 @@ public sealed class ImportOptionsDialog : IDisposable
 
         internal OptionsForm(string projectName, string initialDirectory, bool initialIncludeDocuments)
         {
-            Text = "VBE Forge Import";
+            Text = ImportProductInfo.ProductName;
             FormBorderStyle = FormBorderStyle.FixedDialog;
             StartPosition = FormStartPosition.CenterScreen;
             MinimizeBox = false;
@@ -237,8 +237,8 @@ public sealed class ImportOptionsDialog : IDisposable
         private void ShowAbout()
         {
             AboutDialog.Show(
-                "VBE Forge Import",
-                "フォルダ内のVBAソースファイルをVBAプロジェクトへ一括インポートします。",
+                ImportProductInfo.ProductName,
+                ImportProductInfo.Description,
                 typeof(ImportOptionsDialog).Assembly);
         }
 
@@ -251,13 +251,13 @@ public sealed class ImportOptionsDialog : IDisposable
         {
             if (string.IsNullOrEmpty(SourceDirectory))
             {
-                UserDialogs.ShowWarning("VBE Forge Import", "取り込み元フォルダを指定してください。");
+                UserDialogs.ShowWarning(ImportProductInfo.ProductName, "取り込み元フォルダを指定してください。");
                 return;
             }
 
             if (!Directory.Exists(SourceDirectory))
             {
-                UserDialogs.ShowWarning("VBE Forge Import", "指定したフォルダが見つかりません。");
+                UserDialogs.ShowWarning(ImportProductInfo.ProductName, "指定したフォルダが見つかりません。");
                 return;
             }
 

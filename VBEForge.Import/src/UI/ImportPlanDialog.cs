@@ -69,7 +69,7 @@ public static class ImportPlanDialog
         internal PlanForm(string projectName, ImportOptions options, ImportPlan plan)
         {
             _plan = plan;
-            Text = "VBE Forge Import";
+            Text = ImportProductInfo.ProductName;
             FormBorderStyle = FormBorderStyle.FixedDialog;
             StartPosition = FormStartPosition.CenterScreen;
             MinimizeBox = false;

@@ -35,11 +35,11 @@ public static class ImportResultPresenter
         string message = BuildMessage(result, logDirectory);
         if (result.FailedCount > 0)
         {
-            UserDialogs.ShowWarning("VBE Forge Import", message);
+            UserDialogs.ShowWarning(ImportProductInfo.ProductName, message);
         }
         else
         {
-            UserDialogs.ShowInfo("VBE Forge Import", message);
+            UserDialogs.ShowInfo(ImportProductInfo.ProductName, message);
         }
     }
 
