@@ -151,8 +151,7 @@ namespace VBEForge.Core.Vbe
         {
             try
             {
-                string name = (string)component.Name;
-                return name;
+                return (string)component.Name;
             }
             catch (System.Runtime.InteropServices.COMException)
             {

@@ -23,10 +23,10 @@ public sealed class VbeProjectProvider : IVbeProjectProvider
 
     public IVbeProject GetActiveProject()
     {
-        dynamic? activeVb = null;
+        dynamic? activeProject = null;
         try
         {
-            activeVb = ((dynamic)_vbe).ActiveVBProject;
+            activeProject = ((dynamic)_vbe).ActiveVBProject;
         }
         catch (System.Runtime.InteropServices.COMException ex)
         {
@@ -43,11 +43,11 @@ public sealed class VbeProjectProvider : IVbeProjectProvider
 
         // A null ActiveVBProject means no project is active, which is a separate error from denied
         // access.
-        if (activeVb == null)
+        if (activeProject == null)
         {
             throw VbeAccessException.NoActiveProject();
         }
-        return new VbeProject(activeVb);
+        return new VbeProject(activeProject);
     }
 
     public IReadOnlyList<IVbeProject> GetAllProjects()

@@ -65,11 +65,11 @@ namespace VBEForge.Diff.Diff
                 {
                     // Only the duplicate's Origin is checked, but the message names the first
                     // module's origin, which may itself be null.
-                    string origin = m.Origin == null
+                    string reason = m.Origin == null
                         ? "同じ名前のモジュールがあるため比較しません"
                         : first.Origin + " と名前が重複するため比較しません";
                     items.Add(new ModuleComparison(m.Name, ModuleStatus.Excluded,
-                        isLeft ? m : null, isLeft ? null : m, Array.Empty<DiffLine>(), origin));
+                        isLeft ? m : null, isLeft ? null : m, Array.Empty<DiffLine>(), reason));
                 }
                 else byName.Add(m.Name, m);
             }

@@ -1,5 +1,4 @@
 using System;
-using VBEForge.Core;
 using System.Drawing;
 using VBEForge.Diff.Diff;
 using VBEForge.Core.Vbe;

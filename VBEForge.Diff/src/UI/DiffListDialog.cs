@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using VBEForge.Core;
 using System.Linq;
 using System.Drawing;
 using System.Text;
@@ -82,9 +81,8 @@ namespace VBEForge.Diff.UI
                 // 20 / 15 = 960px, so the list keeps its proportions at other DPI or fonts.
                 _listWidthPx = (int)Math.Round(BaseContentWidth * (Font.Height / BaseFontHeight));
 
-                TableLayoutPanel content = new TableLayoutPanel { ColumnCount = 1, AutoSize = true, AutoSizeMode = AutoSizeMode.GrowAndShrink };
-                content.Location = new Point(Padding.Left, Padding.Top);
-                TableLayoutPanel root = content;
+                TableLayoutPanel root = new TableLayoutPanel { ColumnCount = 1, AutoSize = true, AutoSizeMode = AutoSizeMode.GrowAndShrink };
+                root.Location = new Point(Padding.Left, Padding.Top);
                 root.ColumnStyles.Add(new ColumnStyle(SizeType.Absolute, _listWidthPx));
                 root.Controls.Add(NewLabel("現在: " + result.LeftName, 2));
                 root.Controls.Add(NewLabel("比較相手: " + result.RightName, 10));
@@ -163,16 +161,15 @@ namespace VBEForge.Diff.UI
                 buttons.Controls.Add(close);
                 root.Controls.Add(buttons);
 
-                Controls.Add(content);
+                Controls.Add(root);
                 CancelButton = close;
                 // Rows must be loaded before measuring, because FitColumns sets column widths that
                 // feed PreferredSize.
                 Reload();
-                Size contentSize = content.PreferredSize;
+                Size contentSize = root.PreferredSize;
                 // Never narrower than the scaled list width, even if the layout reports less.
                 int contentWidth = Math.Max(contentSize.Width, _listWidthPx);
-                Size client = new Size(contentWidth + Padding.Horizontal, contentSize.Height + Padding.Vertical);
-                ClientSize = client;
+                ClientSize = new Size(contentWidth + Padding.Horizontal, contentSize.Height + Padding.Vertical);
             }
 
             internal DiffJump Jump { get; private set; }
@@ -291,7 +288,7 @@ namespace VBEForge.Diff.UI
                 // 横幅は実際の行に合わせ、最後の「備考」列に残りを含める。
                 int left = 0;
                 // Each column is measured over the header and all current rows, plus 16px padding.
-                for (int index = _list.Columns.Count - 1, column = 0; column <= index; column++)
+                for (int last = _list.Columns.Count - 1, column = 0; column <= last; column++)
                 {
                     int width = TextRenderer.MeasureText(_list.Columns[column].Text, _list.Font).Width;
                     foreach (ListViewItem row in _list.Items)
@@ -299,7 +296,7 @@ namespace VBEForge.Diff.UI
                         width = Math.Max(width, TextRenderer.MeasureText(row.SubItems[column].Text, _list.Font).Width);
                     }
                     width += 16;
-                    if (column == index)
+                    if (column == last)
                     {
                         // The last column absorbs leftover width minus a scrollbar and a small
                         // margin, so the columns fill the list without a horizontal scrollbar; it

@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using VBEForge.Core;
 using System.Linq;
 using System.Drawing;
 using VBEForge.Diff.Diff;
@@ -49,9 +48,8 @@ namespace VBEForge.Diff.UI
                 // about 693px.
                 int targetWidth = (int)Math.Round(BaseContentWidth * (Font.Height / BaseFontHeight));
 
-                TableLayoutPanel content = new TableLayoutPanel { ColumnCount = 1, AutoSize = true, AutoSizeMode = AutoSizeMode.GrowAndShrink };
-                content.Location = new Point(Padding.Left, Padding.Top);
-                TableLayoutPanel root = content;
+                TableLayoutPanel root = new TableLayoutPanel { ColumnCount = 1, AutoSize = true, AutoSizeMode = AutoSizeMode.GrowAndShrink };
+                root.Location = new Point(Padding.Left, Padding.Top);
                 root.ColumnStyles.Add(new ColumnStyle(SizeType.Absolute, targetWidth));
                 root.Controls.Add(NewLabel("現在のプロジェクト: " + projectName, 12));
                 root.Controls.Add(NewLabel("比較相手:", 4));
@@ -110,7 +108,7 @@ namespace VBEForge.Diff.UI
                 actionRow.Controls.Add(cancel, 3, 0);
                 root.Controls.Add(actionRow);
 
-                Controls.Add(content);
+                Controls.Add(root);
                 AcceptButton = compare;
                 CancelButton = cancel;
                 // Initial selection is applied before the CheckedChanged handlers are attached,
@@ -119,10 +117,9 @@ namespace VBEForge.Diff.UI
                 _folderOption.CheckedChanged += delegate { UpdateEnabled(); };
                 _projectOption.CheckedChanged += delegate { UpdateEnabled(); };
                 UpdateEnabled();
-                Size contentSize = content.PreferredSize;
+                Size contentSize = root.PreferredSize;
                 int contentWidth = Math.Max(contentSize.Width, targetWidth);
-                Size client = new Size(contentWidth + Padding.Horizontal, contentSize.Height + Padding.Vertical);
-                ClientSize = client;
+                ClientSize = new Size(contentWidth + Padding.Horizontal, contentSize.Height + Padding.Vertical);
             }
 
             // ダイアログが確定した比較条件。キャンセルされた場合は null のままになる。

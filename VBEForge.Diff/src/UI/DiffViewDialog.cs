@@ -409,8 +409,8 @@ namespace VBEForge.Diff.UI
 
             private void JumpToSelected()
             {
-                // A LeftOnly-less module or a row without a left line cannot be opened, so nothing
-                // happens.
+                // A module missing from the current project, or a row without a left line, cannot
+                // be opened, so nothing happens.
                 if (_item.Left == null || _list.SelectedItems.Count == 0) return;
                 int? number = ((RowTag)_list.SelectedItems[0].Tag!).LeftNumber;
                 if (number == null) return;

@@ -44,7 +44,6 @@ public sealed class ImportAddIn : VbeAddInBase
             return;
         }
 
-        var inner = new ImportCommand(projectProvider, SettingsStore, Logger);
-        inner.Execute();
+        new ImportCommand(projectProvider, SettingsStore, Logger).Execute();
     }
 }

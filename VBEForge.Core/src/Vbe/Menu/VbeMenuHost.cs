@@ -345,8 +345,6 @@ namespace VBEForge.Core.Vbe.Menu
         private static dynamic FindPopup(dynamic controls, int count, Func<dynamic, bool> predicate)
         {
             // The count comes from the caller, so it is not read again for each predicate.
-            dynamic collection = controls;
-
             for (int i = 1; i <= count; i++)
             {
                 dynamic control = null;
@@ -354,7 +352,7 @@ namespace VBEForge.Core.Vbe.Menu
 
                 try
                 {
-                    control = collection.Item(i);
+                    control = controls.Item(i);
 
                     // ポップアップ以外はスキップする。
                     if ((int)control.Type != ControlTypePopup)
