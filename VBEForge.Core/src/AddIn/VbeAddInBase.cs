@@ -14,7 +14,7 @@ namespace VBEForge.Core.AddIn
     /// VBE Forge アドインの基底クラス。
     /// IDTExtensibility2 の受け口と、メニュー配置／共通の例外ハンドリングを集約する。
     ///
-    /// 製品ごとのアドインは次を送るだけでよい。
+    /// 製品ごとのアドインは次を用意するだけでよい。
     ///   1. GUID・PROGID・ClassInterface を付けた COM エントリクラスの定義
     ///   2. <see cref="ProductName"/> / <see cref="MenuCaption"/> / <see cref="MenuTag"/> の指定
     ///   3. <see cref="ExecuteCommand"/> の実装

@@ -18,7 +18,7 @@ namespace VBEForge.Import.UI;
 
 /// <summary>
 /// インポート計画の確認画面。
-/// 実際のVBE操作は、呼び出し側のVBAの処理へ戻ってから行う。
+/// 実際のVBE操作は、呼び出し側の処理へ戻ってから行う。
 /// </summary>
 public static class ImportPlanDialog
 {
