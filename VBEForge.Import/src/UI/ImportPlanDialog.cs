@@ -90,7 +90,10 @@ public static class ImportPlanDialog
             outer.Controls.Add(NewLabel("取り込み元: " + options.SourceDirectory, 10));
 
             _summary = NewLabel(string.Empty, 8);
-            _summary.Font = new Font(Font, FontStyle.Bold);
+            var bold = new Font(Font, FontStyle.Bold);
+            _summary.Font = bold;
+            // The bold font is created here, so it is disposed with the label.
+            _summary.Disposed += (_, _) => bold.Dispose();
             outer.Controls.Add(_summary);
 
             var selectAll = NewSmallButton("すべて選択");
